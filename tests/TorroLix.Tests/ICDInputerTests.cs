@@ -20,6 +20,11 @@ namespace TorroLix.Tests
         }
 
         /// <summary>
+        /// The one item of the tests' own data files.
+        /// </summary>
+        const string CHECKUP_ITEM = "<ITEM><ICD10>Z00.0</ICD10><DIAG>健康查体</DIAG><INPUT>JKCT</INPUT></ITEM>";
+
+        /// <summary>
         /// Opens the picker with the hotkey and types the key into its search box.
         /// </summary>
         static ListBox Search(FormHost host, ICDInputer icd, string szKey)
@@ -142,7 +147,7 @@ namespace TorroLix.Tests
         public void Data_DataFileIsUsed_AMissingOneFallsBackToTheFileBesideTheLibrary()
         {
             string szFile = Path.GetTempFileName();
-            File.WriteAllText(szFile, "<ICD10TREE><ITEM><ICD10>Z00.0</ICD10><DIAG>健康查体</DIAG><INPUT>JKCT</INPUT></ITEM></ICD10TREE>");
+            File.WriteAllText(szFile, "<ICD10TREE>" + CHECKUP_ITEM + "</ICD10TREE>");
             try
             {
                 using (FormHost host = new FormHost(new TextBox()))
@@ -169,7 +174,7 @@ namespace TorroLix.Tests
         public void Data_BrokenFileKeepsTheItemsReadBeforeTheFault()
         {
             string szFile = Path.GetTempFileName();
-            File.WriteAllText(szFile, "<ICD10TREE><ITEM><ICD10>Z00.0</ICD10><DIAG>健康查体</DIAG><INPUT>JKCT</INPUT></ITEM><ITEM><ICD10>");
+            File.WriteAllText(szFile, "<ICD10TREE>" + CHECKUP_ITEM + "<ITEM><ICD10>");
             try
             {
                 using (FormHost host = new FormHost(new TextBox()))

@@ -20,15 +20,23 @@ namespace TorroLix.Tests
             return ((GroupTable)picker.Controls[nGroup]).Items[nItem];
         }
 
+        /// <summary>
+        /// Adds the picker to the form, attached to its text box, and presses the hotkey there.
+        /// </summary>
+        static SpecialCharsInputer Open(FormHost host)
+        {
+            SpecialCharsInputer picker = new SpecialCharsInputer { TextBox = host.TextBox };
+            host.Show(picker);
+            FormHost.Press(host.TextBox, Keys.F2);
+            return picker;
+        }
+
         [Fact]
         public void Picker_HotkeyShows_DoubleClickInsertsAtCaret_EscapeHides()
         {
             using (FormHost host = new FormHost(new TextBox()))
             {
-                SpecialCharsInputer picker = new SpecialCharsInputer { TextBox = host.TextBox };
-                host.Show(picker);
-
-                FormHost.Press(host.TextBox, Keys.F2);
+                SpecialCharsInputer picker = Open(host);
                 Assert.True(picker.Visible);
                 Assert.Equal(new Point(10, host.TextBox.Bottom), picker.Location);
 
@@ -50,9 +58,7 @@ namespace TorroLix.Tests
         {
             using (FormHost host = new FormHost(new SymbolTextBox()))
             {
-                SpecialCharsInputer picker = new SpecialCharsInputer { TextBox = host.TextBox };
-                host.Show(picker);
-                FormHost.Press(host.TextBox, Keys.F2);
+                SpecialCharsInputer picker = Open(host);
                 Assert.Equal(new Point(15, 17), picker.Location);
 
                 FormHost.DoubleClick(Tile(picker, 3, 0));
