@@ -275,9 +275,9 @@ namespace TorroLix.ICDLib
             if (objParent == null)
                 return;
 
-            // The data file is read only while the prefix table is empty, so the first show pays
-            // the loading cost.
-            if (m_htPartWordTable.Count <= 0)
+            // The data file is read only while the input key table is empty, so the first show
+            // pays the loading cost.
+            if (m_htICDTable.Count <= 0)
                 LoadICDData();
 
             //If the InterDIAG control is not visible, the search result list will not be generated
@@ -762,6 +762,11 @@ namespace TorroLix.ICDLib
             catch
             {
             }
+            finally
+            {
+                if (xmlReader != null)
+                    xmlReader.Close();
+            }
         }
 
         /// <summary>
@@ -835,6 +840,11 @@ namespace TorroLix.ICDLib
             }
             catch
             {
+            }
+            finally
+            {
+                if (reader != null)
+                    reader.Close();
             }
         }
 

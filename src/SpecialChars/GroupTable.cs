@@ -70,18 +70,20 @@ namespace TorroLix.SpecialChars
                         Height = nHeight;
                     lblGroupName.Image = Resources.SpecialChars_Expand;
                     // Collapsing siblings only uses the false branch, which does not loop over
-                    // siblings again, so this does not recurse.
-                    foreach (Control ctl in this.Parent.Controls)
-                    {
-                        GroupTable table = ctl as GroupTable;
-                        if (table != null && table != this)
+                    // siblings again, so this does not recurse. A table with no parent yet has no
+                    // siblings.
+                    if (this.Parent != null)
+                        foreach (Control ctl in this.Parent.Controls)
                         {
-                            // Only expanded siblings are set, so collapsed ones raise no
-                            // ExpandChanged.
-                            if (table.Expland)
-                                table.Expland = false;
+                            GroupTable table = ctl as GroupTable;
+                            if (table != null && table != this)
+                            {
+                                // Only expanded siblings are set, so collapsed ones raise no
+                                // ExpandChanged.
+                                if (table.Expland)
+                                    table.Expland = false;
+                            }
                         }
-                    }
                     OnExpandChanged(EventArgs.Empty);
                 }
                 else
@@ -111,6 +113,9 @@ namespace TorroLix.SpecialChars
             set
             {
                 this._items = value;
+                // Tiles from an earlier assignment leave the panel and the selection.
+                pnlItemContainer.Controls.Clear();
+                _selectedItem = null;
                 // The auto-sized panel is reset to zero height so it sizes only to the tiles added
                 // here. Its SizeChanged handler then resizes the table.
                 if (pnlItemContainer.Height != 0)
@@ -294,8 +299,7 @@ namespace TorroLix.SpecialChars
         {
             lblGroupName.Left -= 1;
             lblGroupName.Top -= 1;
-            // The Expland setter reads Parent.Controls when expanding, so nothing is toggled while
-            // there is no parent.
+            // Nothing is toggled while there is no parent.
             if (Parent == null)
                 return;
             Expland = !Expland;

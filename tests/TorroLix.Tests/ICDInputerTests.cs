@@ -1,6 +1,8 @@
+using System.Collections;
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using TorroLix.ICDLib;
 using Xunit;
@@ -190,7 +192,7 @@ namespace TorroLix.Tests
         }
 
         [Fact]
-        public void WholeWordMath_LeavesThePrefixMatchesOut()
+        public void WholeWordMath_LeavesThePrefixMatchesOut_AndReadsTheFileOnce()
         {
             using (FormHost host = new FormHost(new TextBox()))
             {
@@ -199,6 +201,10 @@ namespace TorroLix.Tests
                 Assert.Equal(new[] { "高血压" }, Names(list));
                 icd.Controls[0].Text = "GX";
                 Assert.False(list.Visible);
+
+                Hashtable table = (Hashtable)typeof(ICDInputer)
+                    .GetField("m_htICDTable", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(icd);
+                Assert.Single((ArrayList)table["GXY"]);
             }
         }
 

@@ -68,17 +68,17 @@ namespace TorroLix.Tests
         }
 
         [Fact]
-        public void GroupTable_ExpandingOneCollapsesItsExpandedSibling()
+        public void GroupTable_ExpandsBeforeItHasAParent_ExpandingOneCollapsesItsExpandedSibling()
         {
             using (FlowLayoutPanel panel = new FlowLayoutPanel())
             {
                 GroupTable first = new GroupTable("a");
                 GroupTable second = new GroupTable("b");
+                first.Items = new[] { new GroupItem("α") }.ToList();
+                first.Expland = true;
                 panel.Controls.Add(first);
                 panel.Controls.Add(second);
-                first.Items = new[] { new GroupItem("α") }.ToList();
 
-                first.Expland = true;
                 Assert.True(first.Height > 21);
                 second.Expland = true;
                 Assert.False(first.Expland);
