@@ -10,7 +10,7 @@ namespace TorroLix.ICDLib
     /// </summary>
     class ICDTreeView : TreeView
     {
-        private static int WM_NCLBUTTONDBLCLK = 0x0203; 
+        private static int WM_LBUTTONDBLCLK = 0x0203; 
 
         public delegate void TabKeyPressHandler(object sender, Keys keyData);
 
@@ -55,12 +55,12 @@ namespace TorroLix.ICDLib
 
 
         /// <summary>
-        /// The message with the WM_NCLBUTTONDBLCLK value is answered here. It never reaches
+        /// The message with the WM_LBUTTONDBLCLK value is answered here. It never reaches
         /// base.WndProc, so the tree's own handling of it does not run.
         /// </summary>
         protected override void WndProc(ref Message m)
         {
-            if (this.Visible && m.Msg == ICDTreeView.WM_NCLBUTTONDBLCLK)
+            if (this.Visible && m.Msg == ICDTreeView.WM_LBUTTONDBLCLK)
             {
                 if (this.CustomDoubleClick != null)
                 {
