@@ -161,7 +161,7 @@ namespace TorroLix.ICDLib
             this.txtICDSearch.SizeChanged += new EventHandler(this.txtICDSearch_SizeChanged);
             this.txtICDSearch.TextChanged += new EventHandler(this.txtICDSearch_TextChanged);
             this.txtICDSearch.KeyDown += new KeyEventHandler(txtICDSearch_KeyDown);
-            this.txtICDSearch.LostFocus += new EventHandler(ICDImputer_LostFocus);
+            this.txtICDSearch.LostFocus += new EventHandler(ICDInputer_LostFocus);
 
             btnOpenTree = new PictureBox();
             btnOpenTree.Image = global::TorroLix.Resources.ICDLib_ICDTree;
@@ -190,7 +190,7 @@ namespace TorroLix.ICDLib
             this.lb_Result.Visible = false;
             this.lb_Result.DoubleClick += new EventHandler(this.lb_Result_DoubleClick);
             this.lb_Result.KeyDown += new KeyEventHandler(this.lb_Result_KeyDown);
-            this.lb_Result.LostFocus += new EventHandler(ICDImputer_LostFocus);
+            this.lb_Result.LostFocus += new EventHandler(ICDInputer_LostFocus);
             this.lb_Result.TabKeyPress += new ICDListBox.TabKeyPressHandler(Control_TabKeyPress);
 
             // 
@@ -202,7 +202,7 @@ namespace TorroLix.ICDLib
             this.tw_ICDView.Visible = false;
             this.tw_ICDView.CustomDoubleClick += new EventHandler(this.tw_ICDView_CustomDoubleClick);
             this.tw_ICDView.KeyDown += new KeyEventHandler(this.tw_ICDView_KeyDown);
-            this.tw_ICDView.LostFocus += new EventHandler(ICDImputer_LostFocus);
+            this.tw_ICDView.LostFocus += new EventHandler(ICDInputer_LostFocus);
             this.tw_ICDView.AfterExpand += new TreeViewEventHandler(tw_ICDView_AfterExpand);
             this.tw_ICDView.AfterCollapse += new TreeViewEventHandler(tw_ICDView_AfterCollapse);
             this.tw_ICDView.TabKeyPress += new ICDTreeView.TabKeyPressHandler(Control_TabKeyPress);
@@ -1207,7 +1207,7 @@ namespace TorroLix.ICDLib
             }
         }
 
-        private void ICDImputer_LostFocus(object sender, EventArgs e)
+        private void ICDInputer_LostFocus(object sender, EventArgs e)
         {
             txtICDSearch.SelectionLength = 0;
 

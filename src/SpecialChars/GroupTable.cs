@@ -56,7 +56,7 @@ namespace TorroLix.SpecialChars
         ///   <summary>
         /// 设置表是展开还是收起状态
         ///   </summary>
-        public bool Expland
+        public bool Expand
         {
             set
             {
@@ -80,8 +80,8 @@ namespace TorroLix.SpecialChars
                             {
                                 // Only expanded siblings are set, so collapsed ones raise no
                                 // ExpandChanged.
-                                if (table.Expland)
-                                    table.Expland = false;
+                                if (table.Expand)
+                                    table.Expand = false;
                             }
                         }
                     OnExpandChanged(EventArgs.Empty);
@@ -302,7 +302,7 @@ namespace TorroLix.SpecialChars
             // Nothing is toggled while there is no parent.
             if (Parent == null)
                 return;
-            Expland = !Expland;
+            Expand = !Expand;
         }
 
         #endregion
@@ -321,12 +321,12 @@ namespace TorroLix.SpecialChars
             // full width.
             if (_isExpand || m_bMouseEnterTitle)
             {
-                Point starPoint = new Point(lblGroupName.Left, lblGroupName.Top + lblGroupName.Height);
+                Point startPoint = new Point(lblGroupName.Left, lblGroupName.Top + lblGroupName.Height);
                 Point endPoint = new Point(this.Width, lblGroupName.Top + lblGroupName.Height);
                 LinearGradientBrush brush =
-                    new LinearGradientBrush(starPoint, endPoint, Color.DodgerBlue, Color.White);
+                    new LinearGradientBrush(startPoint, endPoint, Color.DodgerBlue, Color.White);
                 Pen pen = new Pen(brush);
-                e.Graphics.DrawLine(pen, starPoint, endPoint);
+                e.Graphics.DrawLine(pen, startPoint, endPoint);
                 brush.Dispose();
                 pen.Dispose();
             }

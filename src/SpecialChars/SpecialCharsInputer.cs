@@ -106,7 +106,7 @@ namespace TorroLix.SpecialChars
                 this.Controls.Add(table);
             }
 
-            ((GroupTable)this.Controls[0]).Expland = true;
+            ((GroupTable)this.Controls[0]).Expand = true;
         }
 
         #endregion

@@ -75,13 +75,13 @@ namespace TorroLix.Tests
                 GroupTable first = new GroupTable("a");
                 GroupTable second = new GroupTable("b");
                 first.Items = new[] { new GroupItem("α") }.ToList();
-                first.Expland = true;
+                first.Expand = true;
                 panel.Controls.Add(first);
                 panel.Controls.Add(second);
 
                 Assert.True(first.Height > 21);
-                second.Expland = true;
-                Assert.False(first.Expland);
+                second.Expand = true;
+                Assert.False(first.Expand);
                 Assert.Equal(21, first.Height);
             }
         }
