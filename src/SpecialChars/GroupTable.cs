@@ -165,22 +165,7 @@ namespace TorroLix.SpecialChars
 
         #region 扩展中的事件
 
-        event EventHandler mItemDoubleClick;
-        public event EventHandler ItemDoubleClick
-        {
-            // The synchronized add and remove lock on the instance while changing the handler
-            // list.
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-            add
-            {
-                mItemDoubleClick += value;
-            }
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-            remove
-            {
-                mItemDoubleClick -= value;
-            }
-        }
+        public event EventHandler ItemDoubleClick;
 
         /// <summary>
         /// 元素的双击处理
@@ -188,24 +173,11 @@ namespace TorroLix.SpecialChars
         /// <param name="e"></param>
         protected virtual void OnItemDoubleClick(EventArgs e)
         {
-            if (mItemDoubleClick != null)
-                mItemDoubleClick(this, e);
+            if (ItemDoubleClick != null)
+                ItemDoubleClick(this, e);
         }
 
-        event EventHandler mExpandChanged;
-        public event EventHandler ExpandChanged
-        {
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-            add
-            {
-                mExpandChanged += value;
-            }
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-            remove
-            {
-                mExpandChanged -= value;
-            }
-        }
+        public event EventHandler ExpandChanged;
 
         /// <summary>
         /// 扩展情况发生变更
@@ -214,8 +186,8 @@ namespace TorroLix.SpecialChars
         /// <param name="e"></param>
         protected virtual void OnExpandChanged(EventArgs e)
         {
-            if (mExpandChanged != null)
-                mExpandChanged(this, e);
+            if (ExpandChanged != null)
+                ExpandChanged(this, e);
         }
         #endregion
 
@@ -374,8 +346,8 @@ namespace TorroLix.SpecialChars
         /// </summary>
         private void GroupItem_DoubleClick(object sender, EventArgs e)
         {
-            if (mItemDoubleClick != null)
-                mItemDoubleClick(this, e);
+            if (ItemDoubleClick != null)
+                ItemDoubleClick(this, e);
         }
         #endregion
 
