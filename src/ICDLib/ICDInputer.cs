@@ -735,8 +735,7 @@ namespace TorroLix.ICDLib
 
                                             if (m_htPartWordTable.ContainsKey(szPartKey))
                                             {
-                                                ArrayList ptList = new ArrayList();
-                                                ptList = (ArrayList)(m_htPartWordTable[szPartKey]);
+                                                ArrayList ptList = (ArrayList)(m_htPartWordTable[szPartKey]);
                                                 ptList.Add(objICD);
 
                                                 m_htPartWordTable[szPartKey] = ptList;
@@ -1384,7 +1383,7 @@ namespace TorroLix.ICDLib
         private void txtICDSearch_SizeChanged(object sender, EventArgs e)
         {
             if (btnOpenTree != null)
-                btnOpenTree.SetBounds(txtICDSearch.Left + txtICDSearch.Width + 3, txtICDSearch.Top, txtICDSearch.Height, txtICDSearch.Height);
+                btnOpenTree.SetBounds(txtICDSearch.Left + txtICDSearch.Width + CONTROL_SPACE, txtICDSearch.Top, txtICDSearch.Height, txtICDSearch.Height);
             // The button is a square as high as the search box. For example, a 150x14 box gives a
             // 14-pixel button and a control of 150+14+9 by 14+6, that is 173x20.
             this.Size = new Size(txtICDSearch.Width + btnOpenTree.Width + CONTROL_SPACE * 3, txtICDSearch.Height + CONTROL_SPACE * 2);
